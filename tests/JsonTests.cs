@@ -53,6 +53,8 @@ namespace Pulse.Client.Tests
 
             Assert.Equal(data, verified);
             Assert.Same(_cert, found);
+            var otherPfx = _cert.Export(X509ContentType.Pfx, "other");
+            Assert.Equal(data, new JwsVerifier(_resolver).Verify(new JwsSigner(otherPfx, "other").Sign(data), out found));
         }
 
         [Fact]
@@ -62,9 +64,12 @@ namespace Pulse.Client.Tests
             var xml = ((RSACryptoServiceProvider)_cert.PrivateKey).ToXmlString(true);
 
             X509Certificate2 found;
-            var verified = new JwsVerifier(_resolver).Verify(new CspBytesJwsSigner(xml, _cert.GetCertHash()).Sign(data), out found);
+            var jws = new CspBytesJwsSigner(xml, _cert.GetCertHash()).Sign(data);
+            var verified = new JwsVerifier(_resolver).Verify(jws, out found);
 
             Assert.Equal(data, verified);
+            var publicOnly = new X509Certificate2(_cert.RawData);
+            Assert.Equal(data, new JwsVerifier(new DelegateCertResolver(thumbprint => publicOnly)).Verify(jws, out found));
         }
 
         [Fact]

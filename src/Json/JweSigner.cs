@@ -13,15 +13,17 @@ namespace Pulse.Client.Json
     public class JwsSigner
     {
         private byte[] _certificate;
-        public JwsSigner(byte[] certificate)
+        private string _password;
+        public JwsSigner(byte[] certificate, string password = "password")
         {
             this._certificate = certificate;
+            this._password = password;
         }
 
         public string Sign(byte[] rawData)
         {
             var store = new Pkcs12Store();
-            store.Load(new MemoryStream(_certificate), "password".ToCharArray());
+            store.Load(new MemoryStream(_certificate), _password.ToCharArray());
             foreach(var alias in store.Aliases)
             {
                 var cert = store.GetCertificate(alias.ToString());

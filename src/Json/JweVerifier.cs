@@ -24,7 +24,7 @@ namespace Pulse.Client.Json
             var header = JsonConvert.DeserializeObject<JwsHeader>(Encoding.UTF8.GetString(Convert.FromBase64String(data[0])));
             certificate = _resolver.FindCert(Convert.FromBase64String(header.X5t));
             var store = new Pkcs12Store();
-            store.Load(new MemoryStream(certificate.Export(X509ContentType.Pfx, "password")), "password".ToCharArray());
+            store.SetCertificateEntry(certificate.Thumbprint, new X509CertificateEntry(Org.BouncyCastle.Security.DotNetUtilities.FromX509Certificate(certificate)));
             foreach (var alias in store.Aliases)
             {
                 var cert = store.GetCertificate(alias.ToString());

@@ -8,12 +8,12 @@ namespace Pulse.Client.Json
     public class CspBytesJwsSigner
     {
         private string _cspBytes;
-        private byte[] _thumbnail;
+        private byte[] _thumbprint;
 
-        public CspBytesJwsSigner(string cspBytes, byte[] thumbnail)
+        public CspBytesJwsSigner(string cspBytes, byte[] thumbprint)
         {
             this._cspBytes = cspBytes;
-            this._thumbnail = thumbnail;
+            this._thumbprint = thumbprint;
         }
 
         public string Sign(byte[] rawData)
@@ -25,7 +25,7 @@ namespace Pulse.Client.Json
             var header = new JwsHeader()
             {
                 Alg = "HS256",
-                X5t = Convert.ToBase64String(_thumbnail)
+                X5t = Convert.ToBase64String(_thumbprint)
             };
 
             return Convert.ToBase64String(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(header))) + "." + Convert.ToBase64String(rawData) + "." + Convert.ToBase64String(signature);

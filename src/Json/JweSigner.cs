@@ -34,16 +34,16 @@ namespace Pulse.Client.Json
                 signer.BlockUpdate(rawData, 0, rawData.Length);
                 var signature = signer.GenerateSignature();
 
-                var thumbnailer = new Sha1Digest();
-                var thumbnailBytes = new byte[thumbnailer.GetDigestSize()];
-                var thumbconsume = cert.Certificate.GetEncoded();
-                thumbnailer.BlockUpdate(thumbconsume, 0, thumbconsume.Length);
-                thumbnailer.DoFinal(thumbnailBytes, 0);
+                var thumbprintDigest = new Sha1Digest();
+                var thumbprintBytes = new byte[thumbprintDigest.GetDigestSize()];
+                var encodedCertificate = cert.Certificate.GetEncoded();
+                thumbprintDigest.BlockUpdate(encodedCertificate, 0, encodedCertificate.Length);
+                thumbprintDigest.DoFinal(thumbprintBytes, 0);
 
                 var header = new JwsHeader()
                 {
                     Alg = "HS256",
-                    X5t = Convert.ToBase64String(thumbnailBytes)
+                    X5t = Convert.ToBase64String(thumbprintBytes)
                 };
 
                 return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(header))) + "." + Convert.ToBase64String(rawData) + "." + Convert.ToBase64String(signature);

@@ -41,15 +41,15 @@ namespace Pulse.Client.Json
             aes.Key = privateKeyProvider.Decrypt(encodingKeyBytes, false);
 
             // Lastly, we can actually decrypt the content
-            var finalBytes = new byte[1024];
+            var buffer = new byte[1024];
             using (var ms = new MemoryStream())
             using (var input = new MemoryStream(Convert.FromBase64String(rawData)))
             using (var cs = new CryptoStream(input, aes.CreateDecryptor(), CryptoStreamMode.Read))
             {
                 int bytesRead;
-                while ((bytesRead = cs.Read(finalBytes, 0, 1024)) != 0)
+                while ((bytesRead = cs.Read(buffer, 0, buffer.Length)) != 0)
                 {
-                    ms.Write(finalBytes, 0, bytesRead);
+                    ms.Write(buffer, 0, bytesRead);
                 }
 
                 return ms.ToArray();
